@@ -102,9 +102,8 @@ namespace Taldavia.Common.Dac
                 instance.ConnectionStrings = this.DataBaseConnectionString;
                 instance.Database.QueryAssignParameterValues(cmd, ht);
 
-                // strErrFlag holds the affected-row count returned by ExecuteNonQuery, not the
-                // selected @@ERROR value, because ExecuteNonQuery discards result sets.
-                strErrFlag = instance.Database.ExecuteNonQuery(cmd).ToString();
+                // strErrFlag holds the selected @@ERROR value.
+                strErrFlag = instance.Database.ExecuteScalar(cmd).ToString();
             }
         }
         #endregion Query_ExecuteNonQuery
