@@ -21,15 +21,12 @@ namespace Taldavia.Common.Dac
     {
         #region iBatis Data Layer
         /// <summary>
-        /// Returns the table built by the mapped statement commandId; the empty DataTable created
-        /// first is always replaced by the helper's result.
+        /// Returns the table built by the mapped statement commandId.
         /// </summary>
         [Transaction(TransactionOption.NotSupported)]
         public DataTable iBatis_Select(string commandId, Hashtable htParam)
         {
-            DataTable resultTable = new DataTable();
-            resultTable = IBatisNet2Helper.Instance.QueryForDataTable(commandId, htParam);
-            return resultTable;
+            return IBatisNet2Helper.Instance.QueryForDataTable(commandId, htParam);
         }
         #endregion iBatis Data Layer
 

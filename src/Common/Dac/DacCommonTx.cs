@@ -27,11 +27,7 @@ namespace Taldavia.Common.Dac
         [Transaction(TransactionOption.Required)]
         public object iBatis_Insert(string commandId, Hashtable htParam)
         {
-            // The helper's return value replaces the placeholder object; the placeholder is never
-            // returned.
-            object objResult = new object();
-            objResult = IBatisNet2Helper.Instance.Insert(commandId, htParam);
-            return objResult;
+            return IBatisNet2Helper.Instance.Insert(commandId, htParam);
         }
 
         /// <summary>
@@ -42,9 +38,7 @@ namespace Taldavia.Common.Dac
         [Transaction(TransactionOption.Required)]
         public object iBatis_Update(string commandId, Hashtable htParam)
         {
-            object objResult = new object();
-            objResult = IBatisNet2Helper.Instance.Update(commandId, htParam);
-            return objResult;
+            return IBatisNet2Helper.Instance.Update(commandId, htParam);
         }
 
         /// <summary>
@@ -55,9 +49,7 @@ namespace Taldavia.Common.Dac
         [Transaction(TransactionOption.Required)]
         public object iBatis_Delete(string commandId, Hashtable htParam)
         {
-            object objResult = new object();
-            objResult = IBatisNet2Helper.Instance.Delete(commandId, htParam);
-            return objResult;
+            return IBatisNet2Helper.Instance.Delete(commandId, htParam);
         }
         #endregion iBatis Data Layer
 
@@ -120,37 +112,25 @@ namespace Taldavia.Common.Dac
         {
             // Insert, Update, Delete and Modify all send the same WSRequestTx call; the operation
             // is chosen only by the id passed.
-            object objResult = new object();
-            objResult = WSHelper.WSRequestTx(ApiId, htParam, lhtParam);
-
-            return objResult;
+            return WSHelper.WSRequestTx(ApiId, htParam, lhtParam);
         }
 
         [Transaction(TransactionOption.Required)]
         public object WS_Update(string commandId, Hashtable htParam, List<Hashtable> lhtParam)
         {
-            object objResult = new object();
-            objResult = WSHelper.WSRequestTx(commandId, htParam, lhtParam);
-
-            return objResult;
+            return WSHelper.WSRequestTx(commandId, htParam, lhtParam);
         }
 
         [Transaction(TransactionOption.Required)]
         public object WS_Delete(string commandId, Hashtable htParam, List<Hashtable> lhtParam)
         {
-            object objResult = new object();
-            objResult = WSHelper.WSRequestTx(commandId, htParam, lhtParam);
-
-            return objResult;
+            return WSHelper.WSRequestTx(commandId, htParam, lhtParam);
         }
 
         [Transaction(TransactionOption.Required)]
         public object WS_Modify(string commandId, Hashtable htParam, List<Hashtable> lhtParam)
         {
-            object objResult = new object();
-            objResult = WSHelper.WSRequestTx(commandId, htParam, lhtParam);
-
-            return objResult;
+            return WSHelper.WSRequestTx(commandId, htParam, lhtParam);
         }
 
         #endregion WebAPI Data Layer
