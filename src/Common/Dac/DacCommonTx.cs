@@ -89,7 +89,7 @@ namespace Taldavia.Common.Dac
             {
                 // Appends "\nSELECT @@ERROR;" to the caller's SQL, for example "UPDATE T SET A=1"
                 // becomes "UPDATE T SET A=1\nSELECT @@ERROR;".
-                commandText = string.Format(@"{0}{1}{2}", commandText, "\nSELECT ", "@@ERROR;");
+                commandText += "\nSELECT @@ERROR;";
                 System.Data.SqlClient.SqlCommand cmd = instance.Database.GetSqlStringCommand(commandText);
                 instance.ConnectionStrings = this.DataBaseConnectionString;
                 instance.Database.QueryAssignParameterValues(cmd, ht);
