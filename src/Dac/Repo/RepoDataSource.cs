@@ -91,7 +91,7 @@ namespace Taldavia.Dac.Repo
     /// </summary>
     internal static string GetRepoDictionary(string commandId)
     {
-      return Instance.Dictionary[commandId.ToString()];
+      return Instance.Dictionary[commandId];
     }
 
     /// <summary>
@@ -100,8 +100,6 @@ namespace Taldavia.Dac.Repo
     /// </summary>
     private void GenerateData()
     {
-      Random r = Random;
-
       dataSet = new DataSet();
       dc = new Dictionary<string, string>();
 
