@@ -6,7 +6,7 @@ using System.Reflection;
 using Taldavia.Common.Dac;
 
 /// <summary>
-/// The library's example: runs the job of DacCommonNTx or DacCommonTx named on the command line, with
+/// The library's example: runs the method of DacCommonNTx or DacCommonTx named on the command line, with
 /// the id (statement id, procedure name, SQL text or API id) and KEY=VALUE parameters given there, and
 /// prints what comes back.
 /// </summary>
@@ -20,9 +20,9 @@ static class Program
     object dac = new DacCommonNTx();
     if (dac.GetType().GetMethod(args[0]) == null)
       dac = new DacCommonTx();
-    MethodInfo job = dac.GetType().GetMethod(args[0]);
-    object[] arguments = new object[] { args[1], ht, null }.Take(job.GetParameters().Length).ToArray();
-    object result = job.Invoke(dac, arguments);
+    MethodInfo method = dac.GetType().GetMethod(args[0]);
+    object[] arguments = new object[] { args[1], ht, null }.Take(method.GetParameters().Length).ToArray();
+    object result = method.Invoke(dac, arguments);
     if (result is DataTable table)
       table.WriteXml(Console.Out);
     else

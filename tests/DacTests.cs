@@ -7,7 +7,7 @@ using System.Transactions;
 using Taldavia.Common.Dac;
 using Xunit;
 
-// The jobs against the stand-ins that stubs/start runs, with examples/App.config and its SqlMap.
+// The data layers' methods against the stand-ins that stubs/start runs, with examples/App.config and its SqlMap.
 public class DacTests
 {
   private readonly DacCommonNTx ntx = new DacCommonNTx();
@@ -19,14 +19,14 @@ public class DacTests
   private static object[] Names(DataTable table) => table.Rows.Cast<DataRow>().Select(row => row["name"]).ToArray();
 
   [Fact]
-  public void WS_jobs_post_to_the_WebAPI()
+  public void WS_methods_post_to_the_WebAPI()
   {
     Assert.Matches("<Q>\\s*<USER_ID>u1</USER_ID>", ntx.WS_Select("Q", new Hashtable { ["USER_ID"] = "u1" }, null));
     Assert.Matches("<Save>\\s*<B>b</B>", (string)tx.WS_Update("Save", new Hashtable(), new List<Hashtable> { new Hashtable { ["B"] = "b" } }));
   }
 
   [Fact]
-  public void WS_jobs_without_a_WebAPI_address_give_the_sample_xml()
+  public void WS_methods_without_a_WebAPI_address_give_the_sample_xml()
   {
     var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = "none.config" };
     AppDomain.CreateDomain("without WebApiUrl", null, setup).DoCallBack(() =>

@@ -7,7 +7,7 @@ using Taldavia.Fx.Transactions;
 namespace Taldavia.Fx.CORE.Base
 {
   /// <summary>
-  /// One connection for one job: commands are made first, the connection string is set after,
+  /// One connection for one call: commands are made first, the connection string is set after,
   /// and Dispose closes the connection.
   /// </summary>
   public class SqlDacBase : IDisposable
